@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
-using ConvRegToInf;
 using Xunit;
 
 namespace ConvRegToInf.Tests
@@ -47,10 +46,9 @@ namespace ConvRegToInf.Tests
 		}
 
 		/// <summary>
-		/// Runs act while a timer answers each message shown, in turn, with Enter (true) or Escape
-		/// (false); Enter once the answers run out. Each message is kept as "caption: text".
+		/// Runs act while a timer hands each modal window that it opens to respond.
 		/// </summary>
-		void Answer(Action act, params bool[] enter)
+		void Respond(Action act, Action<Form> respond)
 		{
 			Timer timer = new Timer();
 			timer.Interval = 50;
@@ -58,17 +56,29 @@ namespace ConvRegToInf.Tests
 			{
 				foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
 				{
-					if (f is MessageBoxDlg && f.Visible)
+					if (f != form && f.Visible)
 					{
-						shown.Add(f.Text + ": " + f.Controls.OfType<Label>().First().Text);
-						bool accept = shown.Count > enter.Length || enter[shown.Count - 1];
-						((Button)(accept ? f.AcceptButton : f.CancelButton)).PerformClick();
+						respond(f);
 					}
 				}
 			};
 			timer.Start();
 			act();
 			timer.Dispose();
+		}
+
+		/// <summary>
+		/// Runs act while each message shown is answered, in turn, with Enter (true) or Escape
+		/// (false); Enter once the answers run out. Each message is kept as "caption: text".
+		/// </summary>
+		void Answer(Action act, params bool[] enter)
+		{
+			Respond(act, f =>
+			{
+				shown.Add(f.Text + ": " + f.Controls.OfType<Label>().First().Text);
+				bool accept = shown.Count > enter.Length || enter[shown.Count - 1];
+				((Button)(accept ? f.AcceptButton : f.CancelButton)).PerformClick();
+			});
 		}
 
 		string Generate(string reg, string description)
@@ -80,14 +90,11 @@ namespace ConvRegToInf.Tests
 			return File.Exists(inf) ? File.ReadAllText(inf) : null;
 		}
 
-		static void Raise(Control c, string method, string path)
+		static DragEventArgs Raise(Control c, string method, string path)
 		{
 			DragEventArgs e = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
 			typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
-			if (method == "OnDragOver")
-			{
-				Assert.Equal(DragDropEffects.Copy, e.Effect);
-			}
+			return e;
 		}
 
 		[Fact]
@@ -176,23 +183,12 @@ namespace ConvRegToInf.Tests
 			for (int i = 0; i < 2; i++)
 			{
 				string filter = null;
-				Timer timer = new Timer();
-				timer.Interval = 100;
-				timer.Tick += delegate
+				Respond(((Button)Ctl("btnSelectRegFile")).PerformClick, f =>
 				{
-					foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-					{
-						if (f != form && f.Visible)
-						{
-							filter = Beside(f, "Files of type:").Text;
-							Beside(f, "File name:").Text = Path.GetFileName(paths[1 - i]);
-							Find<Button>(f).First(b => b.Text == "Open").PerformClick();
-						}
-					}
-				};
-				timer.Start();
-				((Button)Ctl("btnSelectRegFile")).PerformClick();
-				timer.Dispose();
+					filter = Beside(f, "Files of type:").Text;
+					Beside(f, "File name:").Text = Path.GetFileName(paths[1 - i]);
+					Find<Button>(f).First(b => b.Text == "Open").PerformClick();
+				});
 				Assert.Equal(i == 0 ? "regshot files(*.txt)" : "All files (*.*)", filter);
 				Assert.Equal(paths[1 - i], Ctl("txtRegFile").Text);
 			}
@@ -215,14 +211,14 @@ namespace ConvRegToInf.Tests
 		{
 			string reg = Write("d.reg", "REGEDIT4\n", Encoding.ASCII);
 			string inf = Path.Combine(dir, "d.inf");
-			Raise(Ctl("txtRegFile"), "OnDragOver", reg);
+			Assert.Equal(DragDropEffects.Copy, Raise(Ctl("txtRegFile"), "OnDragOver", reg).Effect);
 			Raise(Ctl("txtRegFile"), "OnDragDrop", reg);
 			Assert.Equal(reg, Ctl("txtRegFile").Text);
 			Assert.Equal(inf, Ctl("txtInfFile").Text);
 			Assert.False(File.Exists(inf));
 
 			Ctl("txtRegFile").Text = "";
-			Raise(Ctl("btnGenerate"), "OnDragOver", reg);
+			Assert.Equal(DragDropEffects.Copy, Raise(Ctl("btnGenerate"), "OnDragOver", reg).Effect);
 			Answer(() => Raise(Ctl("btnGenerate"), "OnDragDrop", reg));
 			Assert.Equal(string.Format(Header, ""), File.ReadAllText(inf));
 			Assert.Equal(new[] { "Inf File Generator: Inf file " + inf + " generated" }, shown);
