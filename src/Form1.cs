@@ -547,6 +547,8 @@ namespace ConvRegToInf
 			string strClasses = @"[HKEY_CLASSES_ROOT\";
 			string strUsers = @"[HKEY_USERS\";
 			string strItem = "";
+			// The section of the key named by strCurrentKey.
+			State eKeyState = State.Idle;
 			eState = State.Idle;
 			eHeader = State.Idle;
 			InHex = false;
@@ -651,6 +653,8 @@ namespace ConvRegToInf
 					// A key that got no values is still written as a "0x0" line, unless the new
 					// key lies under it. The trailing backslash keeps "A\B" from matching "A\BC".
 					// For example, "A\B" followed by "A\B\C" writes nothing.
+					// The line goes under the empty key's own section, and a key in another
+					// section never lies under it.
 					if (eState != State.Idle && strPrevKeyName.Length > 0 && !ValueWritten)
 					{
 						String strTestPrev = strPrevKeyName + "\\";
@@ -659,11 +663,18 @@ namespace ConvRegToInf
 						{
 							strTestCur = strCurrentKey.Substring(0, strTestPrev.Length);
 						}
-						if (strTestPrev != strTestCur)
+						if (strTestPrev != strTestCur || eKeyState != eState)
 						{
+							State eNewState = eState;
+							eState = eKeyState;
 							WriteHeader();
 							OutRegFile.WriteLine("0x0, \"" + strPrevKeyName + "\"");
+							eState = eNewState;
 						}
+					}
+					if (eState != State.Idle)
+					{
+						eKeyState = eState;
 					}
 					ValueWritten = false;
 				}

@@ -245,13 +245,13 @@ namespace ConvRegToInf.Tests
 			string reg = Write("r.reg", "REGEDIT4\n\n[HKEY_LOCAL_MACHINE\\SOFTWARE\\Empty]\n\n[HKEY_LOCAL_MACHINE\\SOFTWARE\\A\\B]\n\n"
 				+ "[HKEY_LOCAL_MACHINE\\SOFTWARE\\A\\BC]\n\"Multi\"=\"line1\nline2\"\n\"Ctl\"=\"x\x1ay\"\n\"Long\"=hex:" + hex + "\n"
 				+ "\"None\"=hex(0):\n\"Res\"=hex(a):01,02\n\"Qw\"=hex(b):01,00,00,00,00,00,00,00\n\n"
-				+ "[HKEY_LOCAL_MACHINE\\SYSTEM\\ControlSet003\\Services\\S]\n\"Start\"=dword:00000003\n\n"
+				+ "[HKEY_LOCAL_MACHINE\\SOFTWARE\\ControlSet001]\n\n[HKEY_LOCAL_MACHINE\\SYSTEM\\ControlSet003\\Services\\S]\n\"Start\"=dword:00000003\n\n"
 				+ "[HKEY_USERS\\S-1-5-18\\Control Panel]\n\"X\"=\"1\"\n\n[HKEY_CLASSES_ROOT\\.abc]\n@=\"abcfile\"\n\n"
 				+ "[HKEY_LOCAL_MACHINE\\HARDWARE\\Skip]\n\"Gone\"=\"yes\"\n", Encoding.ASCII);
 			Assert.Equal(string.Format(Header, "Rules") + "\n[Software.AddReg]\n0x0, \"Empty\"\n0x0, \"A\\B\"\n"
 				+ "0x1, \"A\\BC\",\"Multi\",\"line1\r\nline2\"\n0x1, \"A\\BC\",\"Ctl\",\\\n  78, 1A, 79\n0x3, \"A\\BC\",\"Long\",\\\n"
 				+ "  " + hex.Substring(0, 75) + "\\\n  " + hex.Substring(75, 75) + "\\\n  " + hex.Substring(150) + "\n"
-				+ "0x0, \"A\\BC\",\"None\"\n0xA, \"A\\BC\",\"Res\",\\\n  01,02\n\n"
+				+ "0x0, \"A\\BC\",\"None\"\n0xA, \"A\\BC\",\"Res\",\\\n  01,02\n0x0, \"ControlSet001\"\n\n"
 				+ "[SetupReg.AddReg]\n0x4, \"ControlSet001\\Services\\S\",\"Start\", 0x00000003\n\n"
 				+ "[Default.AddReg]\n0x1, \"Control Panel\",\"X\",\"1\"\n\n"
 				+ "[Software.AddReg]\n0x1, \"Classes\\.abc\",\"\",\"abcfile\"\n", Generate(reg, "Rules"));
