@@ -106,11 +106,12 @@ public class MessageBoxDlg : System.Windows.Forms.Form
     int DefaultButton = -1;       // Which button is the default
     int CancelButton = -1;        // Which button is the cancel button
 
-    // Buttons from an earlier Show are removed first. Count still holds the earlier number here,
-    // so this must run before the switch overwrites it.
+    // Buttons from an earlier Show are removed and disposed first. Count still holds the earlier
+    // number here, so this must run before the switch overwrites it.
     for (int i=0;i<Count;i++)
     {
       Controls.Remove(col[i]);
+      col[i].Dispose();
       col[i] = null;
     }
 
