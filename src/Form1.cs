@@ -492,7 +492,15 @@ namespace ConvRegToInf
 			}
 			// open input file
 			Encoding enc = Encoding.GetEncoding(0);
-			StreamReaderX InRegFile = new StreamReaderX(txtRegFile.Text, enc, true);
+			StreamReaderX InRegFile;
+			try
+			{
+				InRegFile = new StreamReaderX(txtRegFile.Text, enc, true);
+			}
+			catch
+			{
+				InRegFile = null;
+			}
 			if (null == InRegFile)
 			{
 				mbox.Show(this, "Registry file could not be opened.", "File Open Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -506,6 +514,7 @@ namespace ConvRegToInf
 				InRegFile.Close();
 				return;
 			}
+			RegshotReport = false;
 			if (line == "REGEDIT4")
 			{
 				HexIsUnicode = false;
@@ -530,7 +539,14 @@ namespace ConvRegToInf
 				}
 			}
 			// open output file
-			OutRegFile = new StreamWriter(txtInfFile.Text, false, enc);
+			try
+			{
+				OutRegFile = new StreamWriter(txtInfFile.Text, false, enc);
+			}
+			catch
+			{
+				OutRegFile = null;
+			}
 			if (null == OutRegFile)
 			{
 				mbox.Show(this, "Inf output file could not be opened.", "File Open Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -798,6 +814,8 @@ namespace ConvRegToInf
 						// character, instead of as a quoted string.
 						if (strTemp.IndexOf(Convert.ToChar(26)) >= 0)
 						{
+							// The codes are of the value itself, so its quotes are not doubled.
+							strTemp = strTemp.Replace("\"\"", "\"");
 							if (nPosSrc < 0)
 							{
 								OutRegFile.WriteLine("0x1, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
@@ -878,6 +896,7 @@ namespace ConvRegToInf
 								if (nPos+1 == nLen)
 								{
 									OutRegFile.WriteLine("0x3, \"" + strCurrentKey + "\",\"" + strItem + "\"");
+									ValueWritten = true;
 								}
 								else
 								{
@@ -901,7 +920,8 @@ namespace ConvRegToInf
 								}
 								string strType = line.Substring(nFirstPos, nPos-nFirstPos);
 								// hex(a) is the only non-decimal type accepted. Any other
-								// non-numeric type skips the line.
+								// non-numeric type skips the line, as does a decimal type with no
+								// entry form below.
 								if (strType == "a" || strType == "A")
 								{
 									hextype = 10;
@@ -920,6 +940,7 @@ namespace ConvRegToInf
 								if (hextype == 0)
 								{
 									OutRegFile.WriteLine("0x0, \"" + strCurrentKey + "\",\"" + strItem + "\"");
+									ValueWritten = true;
 								}
 								else
 								{
@@ -980,12 +1001,23 @@ namespace ConvRegToInf
 									{
 										OutRegFile.WriteLine("0xA, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
 									}
+									else
+									{
+										InHex = false;
+										continue;
+									}
 									ProcessHex(strLine, nPos);
 								}
 							}
 						}
 					}
 				}
+			}
+			// The last key has no next key to write its 0x0 line.
+			if (eState != State.Idle && strCurrentKey.Length > 0 && !ValueWritten)
+			{
+				WriteHeader();
+				OutRegFile.WriteLine("0x0, \"" + strCurrentKey + "\"");
 			}
 			// cleanup
 			InRegFile.Close();
