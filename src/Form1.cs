@@ -21,7 +21,7 @@ namespace ConvRegToInf
 		private System.Windows.Forms.OpenFileDialog openFileDialog1;
 		int hextype;
 		string strHex;
-		StreamWriter OutRegFile;
+		StreamWriter OutInfFile;
 		bool HexIsUnicode;
 		char[] arrHex;
 		int arrHexUsed;
@@ -271,13 +271,13 @@ namespace ConvRegToInf
 			// A zero-length string still writes an empty quoted field.
 			if (arrHexUsed == 0)
 			{
-				OutRegFile.Write(",\"\"");
+				OutInfFile.Write(",\"\"");
 				return;
 			}
 			// Quotes are doubled for the quoted INF field, so a"b becomes "a""b".
 			strHex = new string(arrHex, 0, arrHexUsed);
 			strHex = strHex.Replace("\"", "\"\"");
-			OutRegFile.Write(",\"" + strHex + "\"");
+			OutInfFile.Write(",\"" + strHex + "\"");
 			arrHexUsed = 0;
 		}
 
@@ -419,7 +419,7 @@ namespace ConvRegToInf
 					{
 						ConvertBinaryToString();
 					}
-					OutRegFile.WriteLine("");
+					OutInfFile.WriteLine("");
 					ValueWritten = true;
 				}
 			}
@@ -437,12 +437,12 @@ namespace ConvRegToInf
 					// 10.
 					while (strTest.Length > 75)
 					{
-						OutRegFile.WriteLine("  " + strTest.Substring(0, 75) + "\\");
+						OutInfFile.WriteLine("  " + strTest.Substring(0, 75) + "\\");
 						strTest = strTest.Substring(75);
 					}
 					ValueWritten = true;
 				}
-				OutRegFile.WriteLine("  " + strTest);
+				OutInfFile.WriteLine("  " + strTest);
 			}
 		}
 
@@ -454,17 +454,17 @@ namespace ConvRegToInf
 		{
 			if (eState != eHeader)
 			{
-				OutRegFile.WriteLine("");
+				OutInfFile.WriteLine("");
 				switch (eState)
 				{
 					case State.InSystem:
-						OutRegFile.WriteLine("[SetupReg.AddReg]");
+						OutInfFile.WriteLine("[SetupReg.AddReg]");
 						break;
 					case State.InSoftware:
-						OutRegFile.WriteLine("[Software.AddReg]");
+						OutInfFile.WriteLine("[Software.AddReg]");
 						break;
 					case State.InDefault:
-						OutRegFile.WriteLine("[Default.AddReg]");
+						OutInfFile.WriteLine("[Default.AddReg]");
 						break;
 				}
 				eHeader = eState;
@@ -541,13 +541,13 @@ namespace ConvRegToInf
 			// open output file
 			try
 			{
-				OutRegFile = new StreamWriter(txtInfFile.Text, false, enc);
+				OutInfFile = new StreamWriter(txtInfFile.Text, false, enc);
 			}
 			catch
 			{
-				OutRegFile = null;
+				OutInfFile = null;
 			}
-			if (null == OutRegFile)
+			if (null == OutInfFile)
 			{
 				mbox.Show(this, "Inf output file could not be opened.", "File Open Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				InRegFile.Close();
@@ -570,12 +570,12 @@ namespace ConvRegToInf
 			InHex = false;
 			strCurrentKey = "";
 			ValueWritten = false;
-			OutRegFile.WriteLine("[Version]");
-			OutRegFile.WriteLine("Signature= \"$Windows NT$\"");
-			OutRegFile.WriteLine("");
-			OutRegFile.WriteLine("[PEBuilder]");
-			OutRegFile.WriteLine("Name=\"" + txtDescription.Text + "\"");
-			OutRegFile.WriteLine("Enable=1");
+			OutInfFile.WriteLine("[Version]");
+			OutInfFile.WriteLine("Signature= \"$Windows NT$\"");
+			OutInfFile.WriteLine("");
+			OutInfFile.WriteLine("[PEBuilder]");
+			OutInfFile.WriteLine("Name=\"" + txtDescription.Text + "\"");
+			OutInfFile.WriteLine("Enable=1");
 			while ((line = InRegFile.ReadLine()) != null)
 			{
 				line = line.TrimStart();
@@ -684,7 +684,7 @@ namespace ConvRegToInf
 							State eNewState = eState;
 							eState = eKeyState;
 							WriteHeader();
-							OutRegFile.WriteLine("0x0, \"" + strPrevKeyName + "\"");
+							OutInfFile.WriteLine("0x0, \"" + strPrevKeyName + "\"");
 							eState = eNewState;
 						}
 					}
@@ -818,33 +818,33 @@ namespace ConvRegToInf
 							strTemp = strTemp.Replace("\"\"", "\"");
 							if (nPosSrc < 0)
 							{
-								OutRegFile.WriteLine("0x1, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
+								OutInfFile.WriteLine("0x1, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
 							}
 							else
 							{
-								OutRegFile.WriteLine("0x2, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
+								OutInfFile.WriteLine("0x2, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
 							}
-							OutRegFile.Write("  ");
+							OutInfFile.Write("  ");
 							for (int i=0; i<strTemp.Length; i++)
 							{
 								if (i != 0)
 								{
-									OutRegFile.Write(", ");
+									OutInfFile.Write(", ");
 								}
 								int num = Convert.ToInt32(strTemp[i]);
-								OutRegFile.Write(num.ToString("X2"));
+								OutInfFile.Write(num.ToString("X2"));
 							}
-							OutRegFile.WriteLine("");
+							OutInfFile.WriteLine("");
 						}
 						else
 						{
 							if (nPosSrc < 0)
 							{
-								OutRegFile.WriteLine("0x1, \"" + strCurrentKey + "\",\"" + strItem + "\",\"" + strTemp + "\"");
+								OutInfFile.WriteLine("0x1, \"" + strCurrentKey + "\",\"" + strItem + "\",\"" + strTemp + "\"");
 							}
 							else
 							{
-								OutRegFile.WriteLine("0x2, \"" + strCurrentKey + "\",\"" + strItem + "\",\"" + strTemp + "\"");
+								OutInfFile.WriteLine("0x2, \"" + strCurrentKey + "\",\"" + strItem + "\",\"" + strTemp + "\"");
 							}
 						}
 
@@ -876,7 +876,7 @@ namespace ConvRegToInf
 							strTest = line.Substring(nPos);
 							// The digits after "dword:" are copied unchanged behind "0x". For
 							// example, dword:0000001f gives 0x0000001f.
-							OutRegFile.WriteLine("0x4, \"" + strCurrentKey + "\",\"" + strItem + "\", 0x" + strTest);
+							OutInfFile.WriteLine("0x4, \"" + strCurrentKey + "\",\"" + strItem + "\", 0x" + strTest);
 							ValueWritten = true;
 						}
 						else if (strTest.StartsWith("HEX"))
@@ -895,12 +895,12 @@ namespace ConvRegToInf
 								// "hex:" with no bytes writes the name with no data.
 								if (nPos+1 == nLen)
 								{
-									OutRegFile.WriteLine("0x3, \"" + strCurrentKey + "\",\"" + strItem + "\"");
+									OutInfFile.WriteLine("0x3, \"" + strCurrentKey + "\",\"" + strItem + "\"");
 									ValueWritten = true;
 								}
 								else
 								{
-									OutRegFile.WriteLine("0x3, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
+									OutInfFile.WriteLine("0x3, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
 									hextype = 3;
 									ProcessHex(line, nPos+1);
 								}
@@ -939,7 +939,7 @@ namespace ConvRegToInf
 								}
 								if (hextype == 0)
 								{
-									OutRegFile.WriteLine("0x0, \"" + strCurrentKey + "\",\"" + strItem + "\"");
+									OutInfFile.WriteLine("0x0, \"" + strCurrentKey + "\",\"" + strItem + "\"");
 									ValueWritten = true;
 								}
 								else
@@ -979,27 +979,27 @@ namespace ConvRegToInf
 										// ProcessHex appends the decoded strings to this same
 										// line. The other types end with a backslash and put the
 										// bytes on the following lines.
-										OutRegFile.Write("0x2, \"" + strCurrentKey + "\",\"" + strItem + "\"");
+										OutInfFile.Write("0x2, \"" + strCurrentKey + "\",\"" + strItem + "\"");
 									}
 									else if (hextype == 3)
 									{
-										OutRegFile.WriteLine("0x3, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
+										OutInfFile.WriteLine("0x3, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
 									}
 									else if (hextype == 7)
 									{
-										OutRegFile.Write("0x7, \"" + strCurrentKey + "\",\"" + strItem + "\"");
+										OutInfFile.Write("0x7, \"" + strCurrentKey + "\",\"" + strItem + "\"");
 									}
 									else if (hextype == 8)
 									{
-										OutRegFile.WriteLine("0x8, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
+										OutInfFile.WriteLine("0x8, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
 									}
 									else if (hextype == 9)
 									{
-										OutRegFile.WriteLine("0x9, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
+										OutInfFile.WriteLine("0x9, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
 									}
 									else if (hextype == 10)
 									{
-										OutRegFile.WriteLine("0xA, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
+										OutInfFile.WriteLine("0xA, \"" + strCurrentKey + "\",\"" + strItem + "\",\\");
 									}
 									else
 									{
@@ -1017,11 +1017,11 @@ namespace ConvRegToInf
 			if (eState != State.Idle && strCurrentKey.Length > 0 && !ValueWritten)
 			{
 				WriteHeader();
-				OutRegFile.WriteLine("0x0, \"" + strCurrentKey + "\"");
+				OutInfFile.WriteLine("0x0, \"" + strCurrentKey + "\"");
 			}
 			// cleanup
 			InRegFile.Close();
-			OutRegFile.Close();
+			OutInfFile.Close();
 			btnGenerate.Enabled = true;
 			mbox.Show(this, "Inf file " + txtInfFile.Text + " generated", "Inf File Generator");
 		}
