@@ -555,7 +555,7 @@ namespace ConvRegToInf
 			}
 			// This keeps a second click from starting a conversion while one is already running.
 			btnGenerate.Enabled = false;
-			string strSoftware = @"[HKEY_LOCAL_MACHINE\";
+			string strLocalMachine = @"[HKEY_LOCAL_MACHINE\";
 			string strSystem = @"[HKEY_LOCAL_MACHINE\SYSTEM\CURRENTCONTROLSET\";
 			string strSystem2 = @"[HKEY_LOCAL_MACHINE\SYSTEM\CONTROLSET002\";
 			string strSystem3 = @"[HKEY_LOCAL_MACHINE\SYSTEM\CONTROLSET003\";
@@ -604,17 +604,17 @@ namespace ConvRegToInf
 				{
 					string strPrevKeyName = strCurrentKey;
 					eState = State.Idle;
-					if (strLine.StartsWith(strSoftware))
+					if (strLine.StartsWith(strLocalMachine))
 					{
 						// Only HKLM\SOFTWARE and HKLM\SYSTEM are mapped. Other HKLM keys, and a
 						// root with no further segment, leave the state Idle, so their values are
 						// skipped.
-						int nLPos = strLine.IndexOf('\\', strSoftware.Length);
+						int nLPos = strLine.IndexOf('\\', strLocalMachine.Length);
 						if (nLPos == -1)
 						{
 							continue;
 						}
-						String strTemp = strLine.Substring(strSoftware.Length, nLPos-strSoftware.Length);
+						String strTemp = strLine.Substring(strLocalMachine.Length, nLPos-strLocalMachine.Length);
 						if (strTemp == "SOFTWARE")
 						{
 							eState = State.InSoftware;
