@@ -648,9 +648,7 @@ namespace ConvRegToInf
 					}
 					else if (strLine.StartsWith(strClasses))
 					{
-						// "[HKEY_CLASSES_ROOT\" and "[HKEY_CURRENT_USER\" are both 19 characters,
-						// so strDefault.Length also strips this prefix.
-						strCurrentKey = @"Classes\" + line.Substring(strDefault.Length).TrimEnd(']');
+						strCurrentKey = @"Classes\" + line.Substring(strClasses.Length).TrimEnd(']');
 						eState = State.InSoftware;
 					}
 					else if (strLine.StartsWith(strUsers))
