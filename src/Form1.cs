@@ -234,11 +234,11 @@ namespace ConvRegToInf
 			if (txtRegFile.Text.Length != 0)
 			{
 				openFileDialog1.FileName = txtRegFile.Text;
-				int iLen = txtRegFile.Text.LastIndexOf(".");
+				int iDotPos = txtRegFile.Text.LastIndexOf(".");
 				// if there's an extension handle it.
-				if (iLen != -1)
+				if (iDotPos != -1)
 				{
-					string strExt = txtRegFile.Text.Substring(iLen+1).ToLower();
+					string strExt = txtRegFile.Text.Substring(iDotPos+1).ToLower();
 					if (strExt == "txt")
 					{
 						openFileDialog1.FilterIndex = 2;
@@ -1039,12 +1039,12 @@ namespace ConvRegToInf
 		{
 			string strInf = txtRegFile.Text;
 			// set inf file name
-			int iLen = strInf.LastIndexOf(".");
-			if (iLen != -1)
+			int iDotPos = strInf.LastIndexOf(".");
+			if (iDotPos != -1)
 			{
 				// For example, "C:\x\a.reg" gives "C:\x\a.inf". Any change to the reg path
 				// overwrites the inf path.
-				strInf = strInf.Substring(0, iLen) + ".inf";
+				strInf = strInf.Substring(0, iDotPos) + ".inf";
 			}
 			else
 			{
