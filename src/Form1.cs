@@ -53,8 +53,8 @@ namespace ConvRegToInf
 			InitializeComponent();
 
 			// Get prefered settings from registry
-			RegistryKey VELVIMEXKey = Registry.CurrentUser.CreateSubKey("Software");
-			RegistryKey AppVELVIMEXKey = VELVIMEXKey.CreateSubKey("VELVIMEX Applications");
+			RegistryKey SoftwareKey = Registry.CurrentUser.CreateSubKey("Software");
+			RegistryKey AppVELVIMEXKey = SoftwareKey.CreateSubKey("VELVIMEX Applications");
 			// This creates the key chain, so OnClosing can open it for writing.
 			RegistryKey ConvRegToInfKey = AppVELVIMEXKey.CreateSubKey("ConvRegToInf");
 
@@ -62,7 +62,7 @@ namespace ConvRegToInf
 			txtInfFile.Text = (string)ConvRegToInfKey.GetValue("InfFileName");
 			ConvRegToInfKey.Close();
 			AppVELVIMEXKey.Close();
-			VELVIMEXKey.Close();
+			SoftwareKey.Close();
 			arrHex = new char[64];
 		}
 
