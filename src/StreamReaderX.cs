@@ -13,8 +13,8 @@ namespace ConvRegToInf
 		StringBuilder sb;
 		char[] c;
 
-		public StreamReaderX(string stream, Encoding encoding, bool detectEncodingFromByteOrderMarks) {
-			sr = new StreamReader(stream, encoding, detectEncodingFromByteOrderMarks);
+		public StreamReaderX(string path, Encoding encoding, bool detectEncodingFromByteOrderMarks) {
+			sr = new StreamReader(path, encoding, detectEncodingFromByteOrderMarks);
 			sb = new StringBuilder();
 			sb.Capacity = 1024;
 			sb.Length = 0;
