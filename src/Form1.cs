@@ -20,7 +20,6 @@ namespace ConvRegToInf
 		private System.Windows.Forms.Button btnExit;
 		private System.Windows.Forms.OpenFileDialog openFileDialog1;
 		int hextype;
-		string strHex;
 		StreamWriter OutInfFile;
 		bool HexIsUnicode;
 		char[] arrHex;
@@ -275,7 +274,7 @@ namespace ConvRegToInf
 				return;
 			}
 			// Quotes are doubled for the quoted INF field, so a"b becomes "a""b".
-			strHex = new string(arrHex, 0, arrHexUsed);
+			string strHex = new string(arrHex, 0, arrHexUsed);
 			strHex = strHex.Replace("\"", "\"\"");
 			OutInfFile.Write(",\"" + strHex + "\"");
 			arrHexUsed = 0;
@@ -962,7 +961,6 @@ namespace ConvRegToInf
 									}
 									// Decoding state is reset for each value, so the first byte
 									// read is always taken as a low byte.
-									strHex = "";
 									arrHexUsed = 0;
 									CurrentHexCode = 0;
 									FirstInHexPair = true;
