@@ -449,12 +449,12 @@ namespace ConvRegToInf
 		/// A header is written only when the section differs from the last one written. Sections
 		/// that alternate in the input therefore repeat their header.
 		/// </summary>
-		private void WriteHeader()
+		private void WriteHeader(State eSection)
 		{
-			if (eState != eHeader)
+			if (eSection != eHeader)
 			{
 				OutInfFile.WriteLine("");
-				switch (eState)
+				switch (eSection)
 				{
 					case State.InSystem:
 						OutInfFile.WriteLine("[SetupReg.AddReg]");
@@ -466,7 +466,7 @@ namespace ConvRegToInf
 						OutInfFile.WriteLine("[Default.AddReg]");
 						break;
 				}
-				eHeader = eState;
+				eHeader = eSection;
 			}
 		}
 
@@ -678,11 +678,8 @@ namespace ConvRegToInf
 						}
 						if (strTestPrev != strTestCur || eKeyState != eState)
 						{
-							State eNewState = eState;
-							eState = eKeyState;
-							WriteHeader();
+							WriteHeader(eKeyState);
 							OutInfFile.WriteLine("0x0, \"" + strPrevKeyName + "\"");
-							eState = eNewState;
 						}
 					}
 					if (eState != State.Idle)
@@ -693,7 +690,7 @@ namespace ConvRegToInf
 				}
 				else if (eState != State.Idle)
 				{
-					WriteHeader();
+					WriteHeader(eState);
 					int nPos = 1;
 					int nLen = line.Length;
 					if ('@' == line[0])
@@ -1012,7 +1009,7 @@ namespace ConvRegToInf
 			// The last key has no next key to write its 0x0 line.
 			if (eState != State.Idle && strCurrentKey.Length > 0 && !ValueWritten)
 			{
-				WriteHeader();
+				WriteHeader(eState);
 				OutInfFile.WriteLine("0x0, \"" + strCurrentKey + "\"");
 			}
 			// cleanup
