@@ -961,11 +961,6 @@ namespace ConvRegToInf
 									arrHexUsed = 0;
 									CurrentHexCode = 0;
 									FirstInHexPair = true;
-									strTest = line.Substring(nPos);
-									if (strTest.EndsWith(@"\"))
-									{
-										InHex = true;
-									}
 									if (hextype == 2)
 									{
 										// Types 2 and 7 use Write, not WriteLine, because
@@ -996,7 +991,6 @@ namespace ConvRegToInf
 									}
 									else
 									{
-										InHex = false;
 										continue;
 									}
 									ProcessHex(strLine, nPos);
